@@ -87,7 +87,7 @@ namespace TWAINControl
 		public bool FilterMessage(ref Message m)
 		{
 			TwainLib.TwainMsgReturn MsgReturn = _Twain.PassMessage(ref m);
-			if (MsgReturn == TwainMsgReturn.DSNoMsg) {
+			if (MsgReturn == TwainMsgReturn.NotDSEvent) {
 				return false;
 			}
 			switch (MsgReturn) {
@@ -153,7 +153,7 @@ namespace TWAINControl
 		bool IMessageFilter.PreFilterMessage(ref Message m)
 		{
 			TwainLib.TwainMsgReturn MsgReturn = _Twain.PassMessage(ref m);
-			if (MsgReturn == TwainMsgReturn.DSNoMsg) {
+			if (MsgReturn == TwainMsgReturn.NotDSEvent) {
 				return false;
 			}
 			switch (MsgReturn) {

@@ -479,9 +479,7 @@ namespace TwainLib
             ptrData = Twain.GlobalLock(constPtr);
           }
           Marshal.StructureToPtr(_TWArray, ptrData, false);
-          // The pointer is cast to int before the offset is added, so this address arithmetic
-          // assumes a 32-bit process.
-          Marshal.Copy(_ByteArray, 0, (IntPtr)((int)ptrData + Marshal.SizeOf(typeof(TW_ARRAY))), _ByteArray.Length);
+          Marshal.Copy(_ByteArray, 0, ptrData + Marshal.SizeOf(typeof(TW_ARRAY)), _ByteArray.Length);
           if (DSMMemory.Initialised)
           {
             DSMMemory.UnLock(constPtr);
@@ -504,7 +502,7 @@ namespace TwainLib
             ptrData = Twain.GlobalLock(constPtr);
           }
           Marshal.StructureToPtr(_TWEnumeration, ptrData, false);
-          Marshal.Copy(_ByteArray, 0, (IntPtr)((int)ptrData + Marshal.SizeOf(typeof(TW_ENUMERATION))), _ByteArray.Length);
+          Marshal.Copy(_ByteArray, 0, ptrData + Marshal.SizeOf(typeof(TW_ENUMERATION)), _ByteArray.Length);
           if (DSMMemory.Initialised)
           {
             DSMMemory.UnLock(constPtr);
@@ -592,13 +590,13 @@ namespace TwainLib
           this._ByteArray = new byte[(this._TWArray.NumItems * this.GetDataSize(_TWArray.ItemType))];
           // Item data starts right after the marshalled header, which matches the layout
           // GetContainerHandle writes.
-          Marshal.Copy((IntPtr)((int)ptrData + Marshal.SizeOf(typeof(TW_ARRAY))), this._ByteArray, 0, this._ByteArray.Length);
+          Marshal.Copy(ptrData + Marshal.SizeOf(typeof(TW_ARRAY)), this._ByteArray, 0, this._ByteArray.Length);
           break;
         case TWON_TYPE.TWON_ENUMERATION:
           this._TWEnumeration = Marshal.PtrToStructure(ptrData, typeof(TW_ENUMERATION)) as TW_ENUMERATION;
           this._ItemType = this._TWEnumeration.ItemType;
           this._ByteArray = new byte[(this._TWEnumeration.NumItems * this.GetDataSize(_TWEnumeration.ItemType))];
-          Marshal.Copy((IntPtr)((int)ptrData + Marshal.SizeOf(typeof(TW_ENUMERATION))), this._ByteArray, 0, this._ByteArray.Length);
+          Marshal.Copy(ptrData + Marshal.SizeOf(typeof(TW_ENUMERATION)), this._ByteArray, 0, this._ByteArray.Length);
 
           break;
         case TWON_TYPE.TWON_ONEVALUE:
