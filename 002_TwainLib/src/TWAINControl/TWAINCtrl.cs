@@ -188,6 +188,7 @@ namespace TWAINControl
 					IntPtr hBitmap = (IntPtr)pics[i];
 					OnImageReady_Callback(_CallbackClass, hBitmap);
 				}
+				OnClose_Callback(_CallbackClass);
 				break;
 			case TwainMsgReturn.DSDeviceEvent:
 				break;
