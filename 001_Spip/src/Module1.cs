@@ -5,6 +5,8 @@ using System.Runtime.InteropServices;
 using System.Security;
 using WpfControls;
 
+namespace Spip;
+
 internal partial class Module1
 {
 	internal static unsafe std.gv* bmg(std.gv* p, std.go* _Pnode, std.gp* _Plist)
@@ -1152,7 +1154,7 @@ internal partial class Module1
 		RoughnessPane pane = bzl(*(int*)((byte*)p + 916) + 4) as RoughnessPane;
 		if (null != pane)
 		{
-			pane.SetInputData(new string(cvn((ATL.ny*)text)), (double)xRange, new string(cvn((ATL.ny*)xUnit)), RoughnessPane.DataCtx.EDataType.Profile);
+			pane.SetInputData(new string(cvn((ATL.ny*)text)), (double)xRange, new string(cvn((ATL.ny*)xUnit)), RoughnessPane.DataCtx.EDataType.EProfileData);
 		}
 	}
 
@@ -1162,7 +1164,7 @@ internal partial class Module1
 		if (null != pane)
 		{
 			// Surface data has no x range or unit, so zero and an empty unit are passed.
-			pane.SetInputData(new string(cvn((ATL.ny*)text)), 0.0, "", RoughnessPane.DataCtx.EDataType.Surface);
+			pane.SetInputData(new string(cvn((ATL.ny*)text)), 0.0, "", RoughnessPane.DataCtx.EDataType.EImageData);
 		}
 	}
 
@@ -1181,7 +1183,7 @@ internal partial class Module1
 		if (null != pane)
 		{
 			// Clears the view's input by sending empty text with the None data type.
-			pane.SetInputData("", 0.0, "", RoughnessPane.DataCtx.EDataType.None);
+			pane.SetInputData("", 0.0, "", RoughnessPane.DataCtx.EDataType.ENoData);
 		}
 	}
 
