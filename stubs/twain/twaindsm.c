@@ -5,7 +5,7 @@
  *
  * Settings (environment variables, read when the manager is opened):
  *   TWAIN_STUB_PAGES    pages per acquisition (default 1)
- *   TWAIN_STUB_NO_RGB   when set, the source offers black and white and gray only
+ *   TWAIN_STUB_NO_RGB   when set, the source offers gray only
  *   TWAIN_STUB_OFFLINE  when set, CAP_DEVICEONLINE reports false
  *   TWAIN_STUB_DSM1     when set, behave as a 1.x manager: no DF_DSM2, no DAT_ENTRYPOINT
  *   TWAIN_STUB_MAX_DPI  top of the resolution range (default 1200)
@@ -209,12 +209,14 @@ static void resetSource(void)
     setting = getenv("TWAIN_STUB_MAX_DPI");
     float maxDpi = setting ? (float)atof(setting) : 1200;
     static const uint16_t allTypes[] = { TWPT_BW, TWPT_GRAY, TWPT_RGB };
+    static const uint16_t grayOnly[] = { TWPT_GRAY };
     static const uint16_t units[] = { TWUN_INCHES, TWUN_CENTIMETERS };
     static const uint16_t mechs[] = { 0, 2 };
 
     numCaps = 0;
-    addEnumeration(ICAP_PIXELTYPE, allTypes, getenv("TWAIN_STUB_NO_RGB") ? 2 : 3, TWPT_BW);
-    addOneValue(ICAP_BITDEPTH, TWTY_UINT16, 1);
+    int noRgb = getenv("TWAIN_STUB_NO_RGB") != NULL;
+    addEnumeration(ICAP_PIXELTYPE, noRgb ? grayOnly : allTypes, noRgb ? 1 : 3, noRgb ? TWPT_GRAY : TWPT_BW);
+    addOneValue(ICAP_BITDEPTH, TWTY_UINT16, noRgb ? 8 : 1);
     addOneValue(ICAP_PLANARCHUNKY, TWTY_UINT16, 1);
     addOneValue(ICAP_PIXELFLAVOR, TWTY_UINT16, 1);
     addEnumeration(ICAP_UNITS, units, 2, TWUN_CENTIMETERS);
