@@ -47,12 +47,8 @@ namespace Spip
         public DataStore.MeasureData.ImagesRow ActiveRow { get; set; }
     }
 
-    /// <summary>The application's roughness manager: the commands the roughness pane runs.</summary>
-    internal class RoughnessManager
-    {
-        public List<int> Commands { get; } = new List<int>();
-        public int ParameterRequests { get; set; }
-    }
+    /// <summary>The application's roughness manager, a plain stand-in: the roughness engine is not here.</summary>
+    internal class RoughnessManager { }
 
     internal unsafe partial class Module1
     {
@@ -716,17 +712,13 @@ namespace Spip
             notifications.Add("shape changed");
         }
 
-        /// <summary>Roughness commands: run (0 is calculate), parameters, and a window's validity.</summary>
+        /// <summary>Roughness commands (0 is calculate) are taken as run; nothing computes them here.</summary>
         internal static bool czc(RoughnessManager manager, int command)
         {
-            manager.Commands.Add(command);
             return true;
         }
 
-        internal static void czb(RoughnessManager manager)
-        {
-            manager.ParameterRequests++;
-        }
+        internal static void czb(RoughnessManager manager) { }
 
         internal static bool cvu(RoughnessManager manager, CCompatMDIChildWnd* window)
         {
