@@ -9,6 +9,8 @@
  *   TWAIN_STUB_OFFLINE  when set, CAP_DEVICEONLINE reports false
  *   TWAIN_STUB_DSM1     when set, behave as a 1.x manager: no DF_DSM2, no DAT_ENTRYPOINT
  *   TWAIN_STUB_MAX_DPI  top of the resolution range (default 1200)
+ *   TWAIN_STUB_CANCEL   when set, the user closes the source's window: the first MSG_PROCESSEVENT
+ *                       after MSG_ENABLEDS reports MSG_CLOSEDSREQ, and no page is made
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -42,6 +44,7 @@
 #define MSG_SET 0x6
 #define MSG_RESET 0x7
 #define MSG_XFERREADY 0x101
+#define MSG_CLOSEDSREQ 0x102
 #define MSG_OPENDSM 0x301
 #define MSG_CLOSEDSM 0x302
 #define MSG_OPENDS 0x401
@@ -134,7 +137,7 @@ typedef struct {
 } Capability;
 
 static uint32_t appId;
-static int sourceOpen, sourceEnabled, dsm1, pages, pending, transferQueued;
+static int sourceOpen, sourceEnabled, dsm1, cancel, pages, pending, transferQueued;
 static Capability caps[12];
 static int numCaps;
 static TW_IMAGELAYOUT layout;
@@ -386,6 +389,7 @@ static uint16_t managerTriplet(TW_IDENTITY *origin, uint16_t dat, uint16_t msg, 
         if (appId != 0)
             return TWRC_FAILURE;
         dsm1 = getenv("TWAIN_STUB_DSM1") != NULL;
+        cancel = getenv("TWAIN_STUB_CANCEL") != NULL;
         appId = 1;
         origin->Id = appId;
         if (!dsm1)
@@ -462,7 +466,9 @@ static uint16_t sourceTriplet(uint16_t dat, uint16_t msg, void *data)
         if (!sourceEnabled || !transferQueued)
             return TWRC_NOTDSEVENT;
         transferQueued = 0;
-        event->TWMessage = MSG_XFERREADY;
+        if (cancel)
+            pending = 0;
+        event->TWMessage = cancel ? MSG_CLOSEDSREQ : MSG_XFERREADY;
         return TWRC_DSEVENT;
     }
     if (dat == DAT_IMAGEINFO && msg == MSG_GET)

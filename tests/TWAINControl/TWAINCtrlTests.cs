@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Tests.TwainLib;
@@ -43,19 +44,56 @@ namespace Tests.TWAINControl
             // Raw handles come here, not locked pointers.
             readImage = TwainSession.Header;
             using (TWAINCtrl control = Create())
-            using (var timer = new Timer { Interval = 10 })
             {
                 control.SelectDataSource();
                 control.Acquire();
                 Assert.False(control.Enabled);
-                timer.Start();
-                DateTime end = DateTime.Now.AddSeconds(10);
-                while (!events.Contains("close 7") && DateTime.Now < end)
-                    Application.DoEvents();
+                PumpUntilClosed();
 
                 Assert.Equal(new[] { "image 24 manager closed", "close 7" }, events);
                 Assert.True(control.Enabled);
             }
+        }
+
+        /// <summary>WinForms pumps timer messages through the control's message filter.</summary>
+        private void PumpUntilClosed()
+        {
+            using (var timer = new Timer { Interval = 10 })
+            {
+                timer.Start();
+                DateTime end = DateTime.Now.AddSeconds(10);
+                while (!events.Contains("close 7") && DateTime.Now < end)
+                    Application.DoEvents();
+            }
+        }
+
+        [Fact]
+        public void Acquire_CancelledInTheSourcesWindow_ClosesOnceOnBothMessagePaths()
+        {
+            TwainSession.With(() =>
+            {
+                foreach (bool hostPumps in new[] { true, false })
+                {
+                    events.Clear();
+                    using (TWAINCtrl control = Create())
+                    {
+                        control.Acquire();
+                        if (hostPumps)
+                        {
+                            var message = Message.Create(control.Handle, 0, IntPtr.Zero, IntPtr.Zero);
+                            Assert.True(control.FilterMessage(ref message));
+                        }
+                        else
+                            PumpUntilClosed();
+
+                        Assert.Equal(new[] { "close 7" }, events);
+                        Assert.True(control.Enabled);
+                        var twain = (Twain)typeof(TWAINCtrl).GetField("_Twain", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+                        Assert.Equal(TwainState.None, twain.State);
+                    }
+                }
+                return 0;
+            }, "TWAIN_STUB_CANCEL", "1");
         }
 
         [Fact]

@@ -173,7 +173,11 @@ namespace Tests.TwainLib
                 session.CloseDSM();
                 return 0;
             }, "TWAIN_STUB_DSM1", "1");
-            Assert.Equal(24, Assert.Single(TwainSession.AcquireAll("TWAIN_STUB_DSM1", "1")).biBitCount);
+            // Its images get their pixels per metre from the units through GlobalLock.
+            BITMAPINFOHEADER image = Assert.Single(TwainSession.AcquireAll("TWAIN_STUB_DSM1", "1"));
+            Assert.Equal(24, image.biBitCount);
+            Assert.Equal(11811, image.biXPelsPerMeter);
+            Assert.Equal(11811, image.biYPelsPerMeter);
         }
     }
 }

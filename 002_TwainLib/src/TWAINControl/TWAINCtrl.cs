@@ -157,7 +157,6 @@ namespace TWAINControl
 				return false;
 			}
 			switch (MsgReturn) {
-			// This case does not call OnClose_Callback.
 			case TwainMsgReturn.DSCloseRequest:
 				_Twain.DisableDS();
 				_Twain.CloseDS();
@@ -165,6 +164,7 @@ namespace TWAINControl
 				SetupMessageFilter(false);
 				this.Enabled = true;
 				this.Activate();
+				OnClose_Callback(_CallbackClass);
 				break;
 			case TwainMsgReturn.DSCloseOK:
 				_Twain.DisableDS();

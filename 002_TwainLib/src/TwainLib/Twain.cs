@@ -659,7 +659,6 @@ namespace TwainLib
 				//Another way is to probe the image with ICAP_UNITS and try to calculate
 				//the pixelpr. meter. That is what other programs like irfanview does.
 				
-					if (DSMMemory.Initialised)
 					{
 						IntPtr Hdr;
 						if (DSMMemory.Initialised)
