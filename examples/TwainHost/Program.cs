@@ -39,7 +39,7 @@ namespace TwainHost
         {
             CloseCallback close = OnClose;
             ImageCallback image = OnImage;
-            using (var control = new TWAINCtrl(IntPtr.Zero, NativeCallback.For(close), NativeCallback.For(image), IntPtr.Zero))
+            using (var control = new TWAINCtrl(IntPtr.Zero, NativeCallback.ForClose(close), NativeCallback.ForImage(image), IntPtr.Zero))
             {
                 control.SelectDataSource();
                 control.Acquire();

@@ -1,6 +1,7 @@
 // Stand-in for the host's heap. Module1 stores pointers in 32-bit ints, and the runtime here is
 // 64-bit, so every block it touches must lie in the low 2 GB: the heap is one mapping made there
-// (MAP_32BIT), handed out first fit, with the block size kept in front of each block.
+// (at a fixed low address, asked for as a hint, which x86-64 and aarch64 Linux both honour when
+// it is free), handed out first fit, with the block size kept in front of each block.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -11,6 +12,8 @@ namespace Spip
     {
         private const int Size = 64 << 20;
         private const int Header = 8;
+        // Below the low pages Mono maps for its own code near 1 GB.
+        private const long Address = 0x10000000;
 
         [DllImport("libc", SetLastError = true)]
         private static extern IntPtr mmap(IntPtr addr, UIntPtr length, int prot, int flags, int fd, IntPtr offset);
@@ -21,8 +24,8 @@ namespace Spip
 
         private static byte* Map()
         {
-            // PROT_READ | PROT_WRITE; MAP_PRIVATE | MAP_ANONYMOUS | MAP_32BIT.
-            IntPtr block = mmap(IntPtr.Zero, (UIntPtr)Size, 3, 0x02 | 0x20 | 0x40, -1, IntPtr.Zero);
+            // PROT_READ | PROT_WRITE; MAP_PRIVATE | MAP_ANONYMOUS.
+            IntPtr block = mmap(new IntPtr(Address), (UIntPtr)Size, 3, 0x02 | 0x20, -1, IntPtr.Zero);
             if (block == new IntPtr(-1) || (ulong)block.ToInt64() + Size > 0x80000000UL)
                 throw new OutOfMemoryException("No memory in the low 2 GB");
             return (byte*)block;

@@ -35,7 +35,7 @@ namespace Tests.TWAINControl
 
         private TWAINCtrl Create()
         {
-            return new TWAINCtrl(IntPtr.Zero, NativeCallback.For(onClose), NativeCallback.For(onImage), (IntPtr)7);
+            return new TWAINCtrl(IntPtr.Zero, NativeCallback.ForClose(onClose), NativeCallback.ForImage(onImage), (IntPtr)7);
         }
 
         [Fact]
