@@ -305,7 +305,7 @@ internal partial class Module1
 				// word; below 8 they sit inline in the object.
 				if (8U <= (uint)*(int*)((byte*)p + 20))
 				{
-					ptr = *(char**)p;
+					ptr = (char*)*(uint*)p;
 				}
 				else
 				{
@@ -976,7 +976,7 @@ internal partial class Module1
 		char* ptr;
 		if (8U <= (uint)*(int*)((byte*)p + 20))
 		{
-			ptr = *(char**)p;
+			ptr = (char*)*(uint*)p;
 		}
 		else
 		{

@@ -301,7 +301,7 @@ namespace Spip
 
         private static char* Chars(std.dq* p)
         {
-            return 8u <= *(uint*)((byte*)p + 20) ? *(char**)p : (char*)p;
+            return 8u <= *(uint*)((byte*)p + 20) ? (char*)*(uint*)p : (char*)p;
         }
 
         /// <summary>_Tidy: frees a heap buffer (keeping newSize characters inline) and sets the length.</summary>
@@ -333,7 +333,7 @@ namespace Spip
                     cvk();
                 Buffer.MemoryCopy(Chars(p), buffer, length * 2, length * 2);
                 bvg(p, true, 0);
-                *(long*)p = (long)buffer;
+                *(uint*)p = (uint)buffer;
                 *(int*)((byte*)p + 20) = (int)newCapacity;
                 bvf(p, length);
             }

@@ -58,13 +58,19 @@ namespace Tests.Spip
             Assert.Equal("ab", Text(shortTarget));
             Assert.Equal("", Text(shortSource));
 
-            std.dq* longTarget = String("");
+            // The target held short text inline: only the buffer's 32-bit word replaces it.
+            std.dq* longTarget = String("xyzw");
             std.dq* longSource = String("twelve chars");
             uint buffer = *(uint*)longSource;
             Module1.btj(longTarget, longSource);
             Assert.Equal("twelve chars", Text(longTarget));
             Assert.Equal(buffer, *(uint*)longTarget);
             Assert.Equal("", Text(longSource));
+            Module1.bvf(longTarget, 7);
+            Assert.Equal("twelve ", Text(longTarget));
+            Module1.boy(longTarget, 30);
+            Assert.True(*(int*)((byte*)longTarget + 20) >= 30);
+            Assert.Equal("twelve ", Text(longTarget));
         }
 
         [Fact]
