@@ -19,6 +19,10 @@ namespace Tests.TwainLib
             Assert.False(DSMMemory.Initialised);
             var source = (TW_IDENTITY)typeof(Twain).GetField("_SrcId", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(twain);
             Assert.Equal("Virtual Scanner", source.ProductName);
+            // The manager's library is freed: messages and transfers no longer reach it.
+            var message = Message.Create(IntPtr.Zero, 0, IntPtr.Zero, IntPtr.Zero);
+            Assert.Equal(TwainMsgReturn.NotDSEvent, twain.PassMessage(ref message));
+            Assert.Empty(twain.TransferImages());
         }
 
         [Fact]

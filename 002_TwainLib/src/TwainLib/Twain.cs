@@ -235,13 +235,14 @@ namespace TwainLib
 		{
 			TWReturnCode rc = TWReturnCode.TWRC_FAILURE;
 			// MSG_CLOSEDSM is sent only when the manager is open and no source is open. Either way
-			// the memory helpers, the id and the state are reset and the library is freed.
+			// the memory helpers, the ids and the state are reset and the library is freed.
 			if (_AppId.Id != 0  && _State == TwainState.DSMOpen)
 			{				
 				rc = DSM_Parent(_AppId, IntPtr.Zero, TWDataGroups.DG_CONTROL, TWDataArgument.DAT_PARENT, TWMessages.MSG_CLOSEDSM, ref _hWnd);
 			}
 			DSMMemory.Clear();
 			_AppId.Id = 0;
+			_SrcId.Id = 0;
 			_State = TwainState.None;
 			UnloadDSM();
 			
@@ -312,7 +313,7 @@ namespace TwainLib
 		public void SelectDS()
 		{
 			// Opens the manager just long enough to show the selection dialog, then closes it. The
-			// selected identity stays in _SrcId, but its Id is not cleared here.
+			// selected identity stays in _SrcId, and CloseDSM clears its Id.
 			if (_State == TwainState.None   &&   OpenDSM())
 			{
                 DSM_Identity(_AppId, IntPtr.Zero, TWDataGroups.DG_CONTROL, TWDataArgument.DAT_IDENTITY, TWMessages.MSG_USERSELECT, _SrcId);
