@@ -11,6 +11,7 @@
  *   TWAIN_STUB_MAX_DPI  top of the resolution range (default 1200)
  *   TWAIN_STUB_CANCEL   when set, the user closes the source's window: the first MSG_PROCESSEVENT
  *                       after MSG_ENABLEDS reports MSG_CLOSEDSREQ, and no page is made
+ *   TWAIN_STUB_BUSY     when set, the source is in use by another application: MSG_OPENDS fails
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -137,7 +138,7 @@ typedef struct {
 } Capability;
 
 static uint32_t appId;
-static int sourceOpen, sourceEnabled, dsm1, cancel, pages, pending, transferQueued;
+static int sourceOpen, sourceEnabled, dsm1, cancel, busy, pages, pending, transferQueued;
 static Capability caps[12];
 static int numCaps;
 static TW_IMAGELAYOUT layout;
@@ -390,6 +391,7 @@ static uint16_t managerTriplet(TW_IDENTITY *origin, uint16_t dat, uint16_t msg, 
             return TWRC_FAILURE;
         dsm1 = getenv("TWAIN_STUB_DSM1") != NULL;
         cancel = getenv("TWAIN_STUB_CANCEL") != NULL;
+        busy = getenv("TWAIN_STUB_BUSY") != NULL;
         appId = 1;
         origin->Id = appId;
         if (!dsm1)
@@ -426,7 +428,7 @@ static uint16_t managerTriplet(TW_IDENTITY *origin, uint16_t dat, uint16_t msg, 
     }
     if (dat == DAT_IDENTITY && msg == MSG_OPENDS) {
         TW_IDENTITY *source = data;
-        if (sourceOpen || source->Id != SCANNER_ID)
+        if (busy || sourceOpen || source->Id != SCANNER_ID)
             return TWRC_FAILURE;
         sourceOpen = 1;
         return TWRC_SUCCESS;

@@ -99,14 +99,17 @@ namespace Tests.TwainLib
         }
 
         [Fact]
-        public void Acquire_WithTheDeviceOffline_ClosesSourceAndManager()
+        public void Acquire_WithTheDeviceOfflineOrBusy_ClosesWhatItOpened()
         {
-            var twain = new Twain(IntPtr.Zero);
-            TwainSession.With(() => { twain.Acquire(); return 0; }, "TWAIN_STUB_OFFLINE", "1");
+            foreach (string setting in new[] { "TWAIN_STUB_OFFLINE", "TWAIN_STUB_BUSY" })
+            {
+                var twain = new Twain(IntPtr.Zero);
+                TwainSession.With(() => { twain.Acquire(); return 0; }, setting, "1");
 
-            Assert.Equal(TwainState.None, twain.State);
-            Assert.True(twain.OpenDSM());
-            twain.CloseDSM();
+                Assert.Equal(TwainState.None, twain.State);
+                Assert.True(twain.OpenDSM());
+                twain.CloseDSM();
+            }
         }
 
         [Fact]

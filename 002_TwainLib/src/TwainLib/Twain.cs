@@ -508,6 +508,9 @@ namespace TwainLib
 					CloseDSM();
 				}
 			}
+			// The manager opened but the source didn't, so the manager is closed again.
+			else if (_State == TwainState.DSMOpen)
+				CloseDSM();
 		}
 
 		internal TWReturnCode GetCapability(TWCapabilities Capability, out TwainContainer Container)
