@@ -24,13 +24,12 @@ namespace Tests.TWAINControl
         private readonly List<string> events = new List<string>();
         private readonly CloseCallback onClose;
         private readonly ImageCallback onImage;
-        private Func<IntPtr, BITMAPINFOHEADER> readImage = TwainSession.ReadHeader;
 
         public TWAINCtrlTests()
         {
             onClose = callbackClass => events.Add("close " + callbackClass);
             onImage = (callbackClass, bitmap) =>
-                events.Add("image " + readImage(bitmap).biBitCount + (DSMMemory.Initialised ? " manager open" : " manager closed"));
+                events.Add("image " + TwainSession.ReadHeader(bitmap).biBitCount + (DSMMemory.Initialised ? " manager open" : " manager closed"));
         }
 
         private TWAINCtrl Create()
@@ -39,10 +38,8 @@ namespace Tests.TWAINControl
         }
 
         [Fact]
-        public void Acquire_WithWinFormsPumping_DeliversHandlesAfterTheSessionClosed_ThenCloses()
+        public void Acquire_WithWinFormsPumping_DeliversLockedImages_ThenCloses()
         {
-            // Raw handles come here, not locked pointers.
-            readImage = TwainSession.Header;
             using (TWAINCtrl control = Create())
             {
                 control.SelectDataSource();
@@ -50,7 +47,7 @@ namespace Tests.TWAINControl
                 Assert.False(control.Enabled);
                 PumpUntilClosed();
 
-                Assert.Equal(new[] { "image 24 manager closed", "close 7" }, events);
+                Assert.Equal(new[] { "image 24 manager open", "close 7" }, events);
                 Assert.True(control.Enabled);
             }
         }

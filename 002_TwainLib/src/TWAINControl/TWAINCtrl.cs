@@ -147,8 +147,8 @@ namespace TWAINControl
 		}
 
 		/// <summary>
-		/// Here the session is fully closed before images are delivered, and the raw handles are
-		/// passed without locking.
+		/// As in FilterMessage, each image is passed locked, and the manager is closed only after
+		/// every image was delivered.
 		/// </summary>
 		bool IMessageFilter.PreFilterMessage(ref Message m)
 		{
@@ -179,15 +179,21 @@ namespace TWAINControl
 				ArrayList pics = _Twain.TransferImages();
 				_Twain.DisableDS();
 				_Twain.CloseDS();
-				_Twain.CloseDSM();
 				SetupMessageFilter(false);
 				this.Enabled = true;
 				this.Activate();
 				ImageCount++;
 				for (int i = 0; i <= pics.Count - 1; i++) {
 					IntPtr hBitmap = (IntPtr)pics[i];
-					OnImageReady_Callback(_CallbackClass, hBitmap);
+					IntPtr pBitmap = DSMMemory.Initialised ? DSMMemory.Lock(hBitmap) : Twain.GlobalLock(hBitmap);
+					OnImageReady_Callback(_CallbackClass, pBitmap);
+					if (DSMMemory.Initialised) {
+						DSMMemory.UnLock(hBitmap);
+					} else {
+						Twain.GlobalUnlock(hBitmap);
+					}
 				}
+				_Twain.CloseDSM();
 				OnClose_Callback(_CallbackClass);
 				break;
 			case TwainMsgReturn.DSDeviceEvent:
