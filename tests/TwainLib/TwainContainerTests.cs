@@ -65,6 +65,11 @@ namespace Tests.TwainLib
             Assert.Equal(TWON_TYPE.TWON_ENUMERATION, copy.GetContainerType());
             Assert.Equal(2, copy.CurrentIndex);
             Assert.Equal((ushort)400, copy.Value);
+
+            // Signed items keep their sign: a transfer count list with -1 (all images).
+            var counts = Read(TWON_TYPE.TWON_ENUMERATION, new TW_ENUMERATION { ItemType = TWTYDataType.TWTY_INT16, NumItems = 3 }, new ushort[] { 1, 0xffff, 5 });
+            counts.Value = (short)-1;
+            Assert.Equal((short)-1, counts.Value);
         }
 
         [Fact]

@@ -679,15 +679,14 @@ namespace TwainLib
               case TWTYDataType.TWTY_UINT8:
               case TWTYDataType.TWTY_UINT16:
               case TWTYDataType.TWTY_UINT32:
-                int valInt = this.ConvertTo(value, this._TWEnumeration.ItemType);
-                int compVal = int.MaxValue;
+                long valInt = Convert.ToInt64(this.ConvertFrom(this.ConvertTo(value, this._TWEnumeration.ItemType), this._TWEnumeration.ItemType));
+                long compVal = long.MaxValue;
                 for (int i = 0; i < this._TWEnumeration.NumItems; i++)
                 {
-                  int valA = this.ReadFromArray(this._ByteArray, (int)(i * itemSize), this._TWEnumeration.ItemType);
-                  // Signed subtraction of the raw ints. For UINT32 entries above int.MaxValue the
-                  // difference can wrap, which makes the distance unreliable for values that far
-                  // apart.
-                  int diff = Math.Abs(valInt - valA);
+                  long valA = Convert.ToInt64(this.ConvertFrom(this.ReadFromArray(this._ByteArray, (int)(i * itemSize), this._TWEnumeration.ItemType), this._TWEnumeration.ItemType));
+                  // The distance is taken between the values the raw bits stand for, so signed
+                  // entries keep their sign and UINT32 entries above int.MaxValue don't wrap.
+                  long diff = Math.Abs(valInt - valA);
                   if (compVal > diff)
                   {
                     compVal = diff;
