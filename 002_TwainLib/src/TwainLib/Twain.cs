@@ -197,9 +197,9 @@ namespace TwainLib
 		public bool OpenDSM()
 		{
 			TWReturnCode rc = TWReturnCode.TWRC_FAILURE;
-			// LoadDSM runs before the id and state checks, so the library is loaded even when
-			// those checks then skip the open.
-			if (LoadDSM()  &&  _AppId.Id == 0  &&  _State == TwainState.None)
+			// LoadDSM runs only after the id and state checks, and a failed open frees the library
+			// again.
+			if (_AppId.Id == 0  &&  _State == TwainState.None  &&  LoadDSM())
 			{
                 rc = DSM_Parent(_AppId, IntPtr.Zero ,TWDataGroups.DG_CONTROL, TWDataArgument.DAT_PARENT, TWMessages.MSG_OPENDSM, ref _hWnd);
                 
@@ -228,6 +228,8 @@ namespace TwainLib
 					if (rc != TWReturnCode.TWRC_SUCCESS)
 						CloseDSM();
 				}
+				else
+					UnloadDSM();
 			}
 			return (rc == TWReturnCode.TWRC_SUCCESS);
 		}
