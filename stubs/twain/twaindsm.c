@@ -12,6 +12,11 @@
  *   TWAIN_STUB_CANCEL   when set, the user closes the source's window: the first MSG_PROCESSEVENT
  *                       after MSG_ENABLEDS reports MSG_CLOSEDSREQ, and no page is made
  *   TWAIN_STUB_BUSY     when set, the source is in use by another application: MSG_OPENDS fails
+ *   TWAIN_STUB_ABORT    when set, the user cancels each page while it is transferred:
+ *                       DAT_IMAGENATIVEXFER returns TWRC_CANCEL
+ *
+ * From MSG_XFERREADY until no transfer is pending (MSG_ENDXFER, MSG_RESET) the source refuses
+ * MSG_DISABLEDS, as a source in TWAIN states 6 and 7 does.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -138,7 +143,7 @@ typedef struct {
 } Capability;
 
 static uint32_t appId;
-static int sourceOpen, sourceEnabled, dsm1, cancel, busy, pages, pending, transferQueued;
+static int sourceOpen, sourceEnabled, dsm1, cancel, busy, abortXfer, pages, pending, transferQueued, transferring;
 static Capability caps[12];
 static int numCaps;
 static TW_IMAGELAYOUT layout;
@@ -352,6 +357,8 @@ static uint16_t nativeTransfer(void **handleOut)
 {
     if (pending <= 0)
         return TWRC_FAILURE;
+    if (abortXfer)
+        return TWRC_CANCEL;
     int width, height;
     imageSize(&width, &height);
     int bits = bitsFor(findCap(ICAP_PIXELTYPE)->current);
@@ -392,6 +399,7 @@ static uint16_t managerTriplet(TW_IDENTITY *origin, uint16_t dat, uint16_t msg, 
         dsm1 = getenv("TWAIN_STUB_DSM1") != NULL;
         cancel = getenv("TWAIN_STUB_CANCEL") != NULL;
         busy = getenv("TWAIN_STUB_BUSY") != NULL;
+        abortXfer = getenv("TWAIN_STUB_ABORT") != NULL;
         appId = 1;
         origin->Id = appId;
         if (!dsm1)
@@ -458,7 +466,7 @@ static uint16_t sourceTriplet(uint16_t dat, uint16_t msg, void *data)
         return TWRC_SUCCESS;
     }
     if (dat == DAT_USERINTERFACE && msg == MSG_DISABLEDS) {
-        if (!sourceEnabled)
+        if (!sourceEnabled || transferring)
             return TWRC_FAILURE;
         sourceEnabled = transferQueued = 0;
         return TWRC_SUCCESS;
@@ -470,6 +478,7 @@ static uint16_t sourceTriplet(uint16_t dat, uint16_t msg, void *data)
         transferQueued = 0;
         if (cancel)
             pending = 0;
+        transferring = !cancel;
         event->TWMessage = cancel ? MSG_CLOSEDSREQ : MSG_XFERREADY;
         return TWRC_DSEVENT;
     }
@@ -491,6 +500,7 @@ static uint16_t sourceTriplet(uint16_t dat, uint16_t msg, void *data)
         TW_PENDINGXFERS *xfers = data;
         pending = msg == MSG_RESET || pending <= 0 ? 0 : pending - 1;
         xfers->Count = (uint16_t)pending;
+        transferring = pending > 0;
         return TWRC_SUCCESS;
     }
     return TWRC_FAILURE;

@@ -86,6 +86,23 @@ namespace Tests.TwainLib
         }
 
         [Fact]
+        public void TransferImages_CancelledByTheUser_EndsTheTransferSoTheSessionCloses()
+        {
+            TwainSession.With(() =>
+            {
+                var twain = new Twain(IntPtr.Zero);
+                twain.Acquire();
+                var message = Message.Create(IntPtr.Zero, 0, IntPtr.Zero, IntPtr.Zero);
+                Assert.Equal(TwainMsgReturn.DSTransferReady, twain.PassMessage(ref message));
+                Assert.Empty(twain.TransferImages());
+                bool disabled = twain.DisableDS(), closed = twain.CloseDS();
+                Assert.True(twain.CloseDSM());
+                Assert.True(disabled && closed);
+                return 0;
+            }, "TWAIN_STUB_ABORT", "1", "TWAIN_STUB_PAGES", "2");
+        }
+
+        [Fact]
         public void Acquire_Branches()
         {
             // RGB refused: falls back to 8-bit gray.

@@ -600,9 +600,9 @@ namespace TwainLib
 		
 		/// <summary>
 		/// Returns native image handles, stored as IntPtr in the list, for the caller to free. The
-		/// loop runs until the source reports no pending transfers, ends at the first image info or
-		/// transfer failure with the images gathered so far, and never reaches the final MSG_RESET
-		/// on that path.
+		/// loop runs until the source reports no pending transfers, or ends at the first image info
+		/// or transfer failure with the images gathered so far; either way MSG_RESET then drops
+		/// what is still pending, so the source can be disabled.
 		/// </summary>
 		public ArrayList TransferImages()
 		{
@@ -631,7 +631,7 @@ namespace TwainLib
 					TW_IMAGEINFO ImageInfo;
 					if (GetImageInfo(out ImageInfo) != TWReturnCode.TWRC_SUCCESS)
 					{
-						return Images;
+						break;
 					}
 					
 				//Get the ImageLayout
@@ -647,7 +647,10 @@ namespace TwainLib
 				//both means that the transfer is ready
 					if (rc != TWReturnCode.TWRC_XFERDONE  &&  rc != TWReturnCode.TWRC_SUCCESS)
 					{
-						return Images;
+						// A transfer the user cancelled still has to be ended.
+						if (rc == TWReturnCode.TWRC_CANCEL)
+							DS_PendingXfer(_AppId, _SrcId, TWDataGroups.DG_CONTROL, TWDataArgument.DAT_PENDINGXFERS, TWMessages.MSG_ENDXFER, Xfer);
+						break;
 					}
 					
 				//WS1061 has bug in the strucure returned by the DS, the
