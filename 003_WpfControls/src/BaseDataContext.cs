@@ -23,10 +23,12 @@ namespace WpfControls
 
         /// <summary>
         /// Every dependency property change on this object or a subclass is reported to the parent
-        /// pane. Nothing is sent while ParentControl is null.
+        /// pane, after the base class has run the property's own change callback. Nothing is sent
+        /// while ParentControl is null.
         /// </summary>
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
+            base.OnPropertyChanged(e);
             if (ParentControl != null)
                 ParentControl.FireDataChanged(this, e);
         }
