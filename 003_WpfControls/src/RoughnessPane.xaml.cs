@@ -44,6 +44,8 @@ namespace WpfControls
         {
         }
 
+        private static bool LanguageOverridden;
+
         /// <summary>
         /// Sets the thread and WPF language from the registry before any element is built. It then
         /// creates the data context before InitializeComponent, so bindings to TheDataContext find
@@ -97,11 +99,15 @@ namespace WpfControls
             // this pane. WPF bindings format numbers with an element's Language, which otherwise
             // stays en-US whatever the thread culture is. Without this, values such as XRange
             // would ignore the registry setting. It sits before InitializeComponent so the
-            // override is in place when the pane's elements are built.
-            FrameworkElement.LanguageProperty.OverrideMetadata(
-           typeof(FrameworkElement),
-           new FrameworkPropertyMetadata(
-               System.Windows.Markup.XmlLanguage.GetLanguage(culture.IetfLanguageTag)));
+            // override is in place when the pane's elements are built. A type's metadata can be
+            // overridden only once, so the first pane's language holds for later panes.
+            if (!LanguageOverridden) {
+                FrameworkElement.LanguageProperty.OverrideMetadata(
+               typeof(FrameworkElement),
+               new FrameworkPropertyMetadata(
+                   System.Windows.Markup.XmlLanguage.GetLanguage(culture.IetfLanguageTag)));
+                LanguageOverridden = true;
+            }
 
             // Create the datacontext
             TheDataContext = new DataCtx(this);
