@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace Spip;
 
+// The measure-result pane, with the vector, shared pointer and stream buffer helpers.
 internal unsafe partial class Module1
 {
     internal static void bbv(std.bad_weak_ptr* p)

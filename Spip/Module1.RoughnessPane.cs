@@ -7,6 +7,8 @@ using WpfControls;
 
 namespace Spip;
 
+// The roughness pane and Buy Now bridges, with the COM, wide string, tree, rotation and archive
+// helpers.
 internal partial class Module1
 {
 	internal static unsafe std.gv* bmg(std.gv* p, std.go* _Pnode, std.gp* _Plist)
