@@ -54,9 +54,9 @@ namespace TWAINControl
 			SetupMessageFilter(true);
 			this.Enabled = false;
 			_Twain.Acquire();
-			// A State of 0 means no session is waiting for messages, so the filter and form are
-			// restored at once; otherwise the close handling restores them.
-			if (_Twain.State == 0) {
+			// A State of None means no session is waiting for messages, so the filter and form
+			// are restored at once; otherwise the close handling restores them.
+			if (_Twain.State == TwainState.None) {
 				SetupMessageFilter(false);
 				this.Enabled = true;
 			}

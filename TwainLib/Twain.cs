@@ -28,10 +28,10 @@ namespace TwainLib
         private delegate TWReturnCode _DS_Capability([In, Out] TW_IDENTITY App, [In] TW_IDENTITY Source, TWDataGroups DataGroups, TWDataArgument DataArgument, TWMessages Message, [In, Out] TW_CAPABILITY Capability);
         private delegate TWReturnCode _DS_Event([In, Out] TW_IDENTITY App, [In, Out] TW_IDENTITY Source, TWDataGroups DataGroups, TWDataArgument DataArgument, TWMessages Message, ref TW_EVENT Event);
         private delegate TWReturnCode _DS_ImageInfo([In, Out] TW_IDENTITY App, [In] TW_IDENTITY Source, TWDataGroups DataGroups, TWDataArgument DataArgument, TWMessages Message, [In, Out] TW_IMAGEINFO ImageInfo);
-        private delegate TWReturnCode _DS_ImageLayout([In, Out] TW_IDENTITY App, [In] TW_IDENTITY Source, TWDataGroups DataGroups, TWDataArgument DataArgument, TWMessages Message, [In, Out] TW_IMAGELAYOUT ImageLayuot);
+        private delegate TWReturnCode _DS_ImageLayout([In, Out] TW_IDENTITY App, [In] TW_IDENTITY Source, TWDataGroups DataGroups, TWDataArgument DataArgument, TWMessages Message, [In, Out] TW_IMAGELAYOUT ImageLayout);
         private delegate TWReturnCode _DS_NativeXfer([In, Out] TW_IDENTITY App, [In] TW_IDENTITY Source, TWDataGroups DataGroups, TWDataArgument DataArgument, TWMessages Message, ref IntPtr hBitmap);
         private delegate TWReturnCode _DS_PendingXfer([In, Out] TW_IDENTITY App, [In] TW_IDENTITY Source, TWDataGroups DataGroups, TWDataArgument DataArgument, TWMessages Message, [In, Out] TW_PENDINGXFERS PendingXfers);
-		private delegate TWReturnCode _DS_Status([In, Out] TW_IDENTITY App, [In] TW_IDENTITY Source, TWDataGroups DataGroups, TWDataArgument DataArgument, TWMessages Messageg, [In, Out] TW_STATUS Status);
+		private delegate TWReturnCode _DS_Status([In, Out] TW_IDENTITY App, [In] TW_IDENTITY Source, TWDataGroups DataGroups, TWDataArgument DataArgument, TWMessages Message, [In, Out] TW_STATUS Status);
         private delegate TWReturnCode _DS_UserIntf([In, Out] TW_IDENTITY App, [In, Out] TW_IDENTITY Source, TWDataGroups DataGroups, TWDataArgument DataArgument, TWMessages Message, TW_USERINTERFACE UserInterface);
 
 //Twain private variables
@@ -159,7 +159,7 @@ namespace TwainLib
 			}
 			if (_Twain32Dll != IntPtr.Zero)
 			{
-				IntPtr pDSM_Entry = GetProcAddress(_Twain32Dll, (int) 1);
+				IntPtr pDSM_Entry = GetProcAddress(_Twain32Dll, 1);
 				if (pDSM_Entry != IntPtr.Zero)
 				{
 					DSM_Parent     = (_DSM_Parent)     Marshal.GetDelegateForFunctionPointer(pDSM_Entry, typeof(_DSM_Parent));
@@ -391,7 +391,7 @@ namespace TwainLib
 			//Ask for RGB chunky mode
 				if (ok
 					&&  GetCapability(TWCapabilities.ICAP_PLANARCHUNKY, out Container) == TWReturnCode.TWRC_SUCCESS
-					&&  (ushort)((TWPlanarChunky)Container.Value) != 0)
+					&&  (TWPlanarChunky)Container.Value != TWPlanarChunky.TWPC_CHUNKY)
 				{
 					Container.Value = TWPlanarChunky.TWPC_CHUNKY;
 					if (SetCapability(TWCapabilities.ICAP_PLANARCHUNKY, Container) != TWReturnCode.TWRC_SUCCESS)
@@ -403,7 +403,7 @@ namespace TwainLib
 			//but felt this wasn't necessary because it is ignored for color.
 				if (ok
 					&&  GetCapability(TWCapabilities.ICAP_PIXELFLAVOR, out Container) == TWReturnCode.TWRC_SUCCESS
-					&&  (ushort)(TWPixelFlavor)Container.Value != 0)
+					&&  (TWPixelFlavor)Container.Value != TWPixelFlavor.TWPF_CHOCOLATE)
 				{
 					Container.Value = TWPixelFlavor.TWPF_CHOCOLATE;
 					if (SetCapability(TWCapabilities.ICAP_PIXELFLAVOR, Container) != TWReturnCode.TWRC_SUCCESS)
@@ -413,7 +413,7 @@ namespace TwainLib
 			//Ask for inches (most likely to be supported)
 				if (ok
 					&&  GetCapability(TWCapabilities.ICAP_UNITS, out Container) == TWReturnCode.TWRC_SUCCESS
-					&&  (ushort)(TWUnits)Container.Value != 0)
+					&&  (TWUnits)Container.Value != TWUnits.TWUN_INCHES)
 				{
 					Container.Value = TWUnits.TWUN_INCHES;
 					if (SetCapability(TWCapabilities.ICAP_UNITS, Container) != TWReturnCode.TWRC_SUCCESS)
@@ -466,9 +466,9 @@ namespace TwainLib
 				if (ok
 					&&  GetCapability(TWCapabilities.ICAP_XFERMECH, out Container) == TWReturnCode.TWRC_SUCCESS)
 				{
-					// 0 is taken as native already. A source that can't report ICAP_XFERMECH stops
-					// the run.
-					if ((ushort)(TWXferMech)Container.Value != 0)
+					// A source already on native transfer is left as it is. A source that can't
+					// report ICAP_XFERMECH stops the run.
+					if ((TWXferMech)Container.Value != TWXferMech.TWSX_NATIVE)
 					{
 						Container.Value = TWXferMech.TWSX_NATIVE;
 						if (SetCapability(TWCapabilities.ICAP_XFERMECH, Container) != TWReturnCode.TWRC_SUCCESS)
@@ -761,9 +761,9 @@ namespace TwainLib
 				return TwainMsgReturn.NotDSEvent;
 			}
 
-			int Temp;
+			int MessagePos;
 
-			Temp = GetMessagePos();
+			MessagePos = GetMessagePos();
 			_WindowMessage.hWnd = Msg.HWnd;
 			_WindowMessage.Message = Msg.Msg;
 			_WindowMessage.wParam = Msg.WParam;
@@ -771,8 +771,8 @@ namespace TwainLib
 			_WindowMessage.Time = GetMessageTime();
 			// The screen position is packed as the low and high 16 bits. The short casts keep
 			// negative coordinates from multi-monitor setups.
-			_WindowMessage.x = (short)Temp;
-			_WindowMessage.y = (short)(Temp >> 16);
+			_WindowMessage.x = (short)MessagePos;
+			_WindowMessage.y = (short)(MessagePos >> 16);
 
             Marshal.StructureToPtr(_WindowMessage, _EventMessage.EventPtr, false);
 			// Cleared so that a message left over from an earlier event isn't read as a new one.
