@@ -257,7 +257,7 @@ namespace TwainLib
           return BitConverter.ToInt16(Data, Index);
         case TWTYDataType.TWTY_UINT16:
         case TWTYDataType.TWTY_BOOL:
-          return (int)BitConverter.ToUInt16(Data, Index);
+          return BitConverter.ToUInt16(Data, Index);
         case TWTYDataType.TWTY_INT32:
           return BitConverter.ToInt32(Data, Index);
         case TWTYDataType.TWTY_UINT32:
@@ -422,8 +422,7 @@ namespace TwainLib
           }
         case TWTYDataType.TWTY_FIX32:
           {
-            TW_FIX32 floatA = TW_FIX32.FromInt32(DataA);
-            float valA = floatA.ToFloat();
+            float valA = TW_FIX32.FromInt32(DataA).ToFloat();
             float valB = TW_FIX32.FromInt32(DataB).ToFloat();
             if (valA == valB)
             {
@@ -454,7 +453,7 @@ namespace TwainLib
     /// </summary>
     public IntPtr GetContainerHandle()
     {
-      IntPtr constPtr = IntPtr.Zero;
+      IntPtr hContainer = IntPtr.Zero;
       IntPtr ptrData;
       switch (_ContainerType)
       {
@@ -467,99 +466,99 @@ namespace TwainLib
           // the DSMMemory path takes priority whenever it is initialised.
           if (DSMMemory.Initialised)
           {
-            constPtr = DSMMemory.Allocate((uint)arraySize);
-            ptrData = DSMMemory.Lock(constPtr);
+            hContainer = DSMMemory.Allocate((uint)arraySize);
+            ptrData = DSMMemory.Lock(hContainer);
           }
           else
           {
             // When the DSM memory entry points are not initialised, the handle comes from
             // GlobalAlloc with flags 0x42 and is locked, filled and unlocked here. The caller
             // receives the unlocked handle and owns it.
-            constPtr = Twain.GlobalAlloc(0x42, arraySize);
-            ptrData = Twain.GlobalLock(constPtr);
+            hContainer = Twain.GlobalAlloc(0x42, arraySize);
+            ptrData = Twain.GlobalLock(hContainer);
           }
           Marshal.StructureToPtr(_TWArray, ptrData, false);
           Marshal.Copy(_ByteArray, 0, ptrData + Marshal.SizeOf(typeof(TW_ARRAY)), _ByteArray.Length);
           if (DSMMemory.Initialised)
           {
-            DSMMemory.UnLock(constPtr);
+            DSMMemory.UnLock(hContainer);
           }
           else
           {
-            Twain.GlobalUnlock(constPtr);
+            Twain.GlobalUnlock(hContainer);
           }
           break;
         case TWON_TYPE.TWON_ENUMERATION:
           int enumSize = Marshal.SizeOf(typeof(TW_ENUMERATION)) + (int)(_TWEnumeration.NumItems * this.GetDataSize(_TWEnumeration.ItemType));
           if (DSMMemory.Initialised)
           {
-            constPtr = DSMMemory.Allocate((uint)enumSize);
-            ptrData = DSMMemory.Lock(constPtr);
+            hContainer = DSMMemory.Allocate((uint)enumSize);
+            ptrData = DSMMemory.Lock(hContainer);
           }
           else
           {
-            constPtr = Twain.GlobalAlloc(0x42, enumSize);
-            ptrData = Twain.GlobalLock(constPtr);
+            hContainer = Twain.GlobalAlloc(0x42, enumSize);
+            ptrData = Twain.GlobalLock(hContainer);
           }
           Marshal.StructureToPtr(_TWEnumeration, ptrData, false);
           Marshal.Copy(_ByteArray, 0, ptrData + Marshal.SizeOf(typeof(TW_ENUMERATION)), _ByteArray.Length);
           if (DSMMemory.Initialised)
           {
-            DSMMemory.UnLock(constPtr);
+            DSMMemory.UnLock(hContainer);
           }
           else
           {
-            Twain.GlobalUnlock(constPtr);
+            Twain.GlobalUnlock(hContainer);
           }
           break;
         case TWON_TYPE.TWON_ONEVALUE:
           int valueSize = Marshal.SizeOf(typeof(TW_ONEVALUE));
           if (DSMMemory.Initialised)
           {
-            constPtr = DSMMemory.Allocate((uint)valueSize);
-            ptrData = DSMMemory.Lock(constPtr);
+            hContainer = DSMMemory.Allocate((uint)valueSize);
+            ptrData = DSMMemory.Lock(hContainer);
           }
           else
           {
-            constPtr = Twain.GlobalAlloc(0x42, valueSize);
-            ptrData = Twain.GlobalLock(constPtr);
+            hContainer = Twain.GlobalAlloc(0x42, valueSize);
+            ptrData = Twain.GlobalLock(hContainer);
           }
           Marshal.StructureToPtr(_TWOneValue, ptrData, false);
           if (DSMMemory.Initialised)
           {
-            DSMMemory.UnLock(constPtr);
+            DSMMemory.UnLock(hContainer);
           }
           else
           {
-            Twain.GlobalUnlock(constPtr);
+            Twain.GlobalUnlock(hContainer);
           }
           break;
         case TWON_TYPE.TWON_RANGE:
           int rangeSize = Marshal.SizeOf(typeof(TW_RANGE));
           if (DSMMemory.Initialised)
           {
-            constPtr = DSMMemory.Allocate((uint)rangeSize);
-            ptrData = DSMMemory.Lock(constPtr);
+            hContainer = DSMMemory.Allocate((uint)rangeSize);
+            ptrData = DSMMemory.Lock(hContainer);
           }
           else
           {
-            constPtr = Twain.GlobalAlloc(0x42, rangeSize);
-            ptrData = Twain.GlobalLock(constPtr);
+            hContainer = Twain.GlobalAlloc(0x42, rangeSize);
+            ptrData = Twain.GlobalLock(hContainer);
           }
           Marshal.StructureToPtr(_TWRange, ptrData, false);
           if (DSMMemory.Initialised)
           {
-            DSMMemory.UnLock(constPtr);
+            DSMMemory.UnLock(hContainer);
           }
           else
           {
-            Twain.GlobalUnlock(constPtr);
+            Twain.GlobalUnlock(hContainer);
           }
           break;
         default:
           throw new Exception("Unknown TWAIN container type.");
       }
-      return constPtr;
+      return hContainer;
     }
 
     /// <summary>
@@ -683,7 +682,7 @@ namespace TwainLib
                 long compVal = long.MaxValue;
                 for (int i = 0; i < this._TWEnumeration.NumItems; i++)
                 {
-                  long valA = Convert.ToInt64(this.ConvertFrom(this.ReadFromArray(this._ByteArray, (int)(i * itemSize), this._TWEnumeration.ItemType), this._TWEnumeration.ItemType));
+                  long valA = Convert.ToInt64(this.ConvertFrom(this.ReadFromArray(this._ByteArray, i * itemSize, this._TWEnumeration.ItemType), this._TWEnumeration.ItemType));
                   // The distance is taken between the values the raw bits stand for, so signed
                   // entries keep their sign and UINT32 entries above int.MaxValue don't wrap.
                   long diff = Math.Abs(valInt - valA);
@@ -701,7 +700,7 @@ namespace TwainLib
                 float compFloat = float.MaxValue;
                 for (int i = 0; i < this._TWEnumeration.NumItems; i++)
                 {
-                  float valA = (float)this.ConvertFrom(this.ReadFromArray(this._ByteArray, (int)(i * itemSize), this._TWEnumeration.ItemType), this._TWEnumeration.ItemType);
+                  float valA = (float)this.ConvertFrom(this.ReadFromArray(this._ByteArray, i * itemSize, this._TWEnumeration.ItemType), this._TWEnumeration.ItemType);
                   float diff = Math.Abs(valFloat - valA);
                   if (compFloat > diff)
                   {
