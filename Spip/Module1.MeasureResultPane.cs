@@ -22,11 +22,10 @@ internal unsafe partial class Module1
     /// </summary>
     internal static CGridUpdater* bcq(CGridUpdater* p, CMeasureResultPaneManager* Pane)
     {
-        CGridUpdater* result = p;
         *(int*)p = (int)Pane;
         SendMessageW(*(int*)((nint)bdp(Pane) + 32), 11u, 0u, 0);
         SendMessageW(*(int*)((nint)bdq((CMeasureResultPaneManager*)(*(int*)p)) + 32), 11u, 0u, 0);
-        return result;
+        return p;
     }
 
     /// <summary>
@@ -122,13 +121,12 @@ internal unsafe partial class Module1
         return cre((CBCGPGridCtrl*)bdp(p), 0);
     }
 
-    internal static cw* beh(cw* p, cw* A_0)
+    internal static cw* beh(cw* p, cw* source)
     {
-        cw* result = p;
-        crd((CUnit*)p, (CUnit*)A_0);
-        crd((CUnit*)((nint)p + 80), (CUnit*)((nint)A_0 + 80));
-        crd((CUnit*)((nint)p + 160), (CUnit*)((nint)A_0 + 160));
-        return result;
+        crd((CUnit*)p, (CUnit*)source);
+        crd((CUnit*)((nint)p + 80), (CUnit*)((nint)source + 80));
+        crd((CUnit*)((nint)p + 160), (CUnit*)((nint)source + 160));
+        return p;
     }
 
     internal static void bep(CThresholdOperation.SConfiguration* p)
@@ -295,10 +293,10 @@ internal unsafe partial class Module1
     /// </summary>
     internal static std.dq* bgv(std.dq* p, char* _Ptr)
     {
-        uint num2;
+        uint _Count;
         if (*(ushort*)_Ptr == 0)
         {
-            num2 = 0u;
+            _Count = 0u;
         }
         else
         {
@@ -308,9 +306,9 @@ internal unsafe partial class Module1
                 ptr = (char*)((nint)ptr + 2);
             }
             while (*(short*)ptr != 0);
-            num2 = (uint)(int)((nint)ptr - (nint)_Ptr >> 1);
+            _Count = (uint)(int)((nint)ptr - (nint)_Ptr >> 1);
         }
-        return bln(p, _Ptr, num2);
+        return bln(p, _Ptr, _Count);
     }
 
     internal static void bgy(std.dt* p)
@@ -366,7 +364,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void bhi(std.cz* p)
     {
-        if ((uint)(*(int*)((nint)p + 4)) != 0)
+        if (*(int*)((nint)p + 4) != 0)
         {
             bbx((uint)(*(int*)((nint)p + 4)));
         }
@@ -379,21 +377,21 @@ internal unsafe partial class Module1
 
     internal static void bhn(std.dl* p, COperation.SConfigTextEntry* _Val)
     {
-        uint num = (uint)(*(int*)((nint)p + 4));
-        if ((uint)(int)_Val < num && (uint)(*(int*)p) <= (uint)(int)_Val)
+        uint end = (uint)(*(int*)((nint)p + 4));
+        if ((uint)(int)_Val < end && (uint)(*(int*)p) <= (uint)(int)_Val)
         {
             // When the value lies inside the buffer, its index is taken before any growth, because
             // growing can move the storage and leave the old pointer dangling. The entry is then
             // reread from the new base. Each entry is 68 bytes, so an address 136 bytes past the
             // start is index 2.
-            nint num2 = ((nint)_Val - *(int*)p) / 68;
+            nint index = ((nint)_Val - *(int*)p) / 68;
             // The end slot equals the capacity slot only when the buffer is full, so growth by one
             // happens just then.
-            if ((int)num == *(int*)((nint)p + 8))
+            if ((int)end == *(int*)((nint)p + 8))
             {
                 bke(p, 1u);
             }
-            COperation.SConfigTextEntry* ptr = (COperation.SConfigTextEntry*)(num2 * 68 + *(int*)p);
+            COperation.SConfigTextEntry* ptr = (COperation.SConfigTextEntry*)(index * 68 + *(int*)p);
             COperation.SConfigTextEntry* ptr2;
             COperation.SConfigTextEntry* intPtr = (ptr2 = (COperation.SConfigTextEntry*)(*(int*)((nint)p + 4)));
             // If copying into the new end slot throws, that slot is released and the exception
@@ -416,7 +414,7 @@ internal unsafe partial class Module1
         }
         // For a value outside the buffer no index is needed, since the source does not move when
         // the storage grows.
-        if ((int)num == *(int*)((nint)p + 8))
+        if ((int)end == *(int*)((nint)p + 8))
         {
             bke(p, 1u);
         }
@@ -457,17 +455,17 @@ internal unsafe partial class Module1
 
     internal static void dby(std.dl* p, COperation.SConfigTextEntry* _Val)
     {
-        uint num = (uint)(*(int*)((nint)p + 4));
-        if ((uint)(int)_Val < num && (uint)(*(int*)p) <= (uint)(int)_Val)
+        uint end = (uint)(*(int*)((nint)p + 4));
+        if ((uint)(int)_Val < end && (uint)(*(int*)p) <= (uint)(int)_Val)
         {
             // Same rule as the other append: the index is taken before growth so that a value from
             // this buffer can be found again after it is reallocated.
-            nint num2 = ((nint)_Val - *(int*)p) / 68;
-            if ((int)num == *(int*)((nint)p + 8))
+            nint index = ((nint)_Val - *(int*)p) / 68;
+            if ((int)end == *(int*)((nint)p + 8))
             {
                 bke(p, 1u);
             }
-            COperation.SConfigTextEntry* ptr = (COperation.SConfigTextEntry*)(num2 * 68 + *(int*)p);
+            COperation.SConfigTextEntry* ptr = (COperation.SConfigTextEntry*)(index * 68 + *(int*)p);
             COperation.SConfigTextEntry* ptr2;
             COperation.SConfigTextEntry* intPtr = (ptr2 = (COperation.SConfigTextEntry*)(*(int*)((nint)p + 4)));
             try
@@ -486,7 +484,7 @@ internal unsafe partial class Module1
             *(int*)((nint)p + 4) += 68;
             return;
         }
-        if ((int)num == *(int*)((nint)p + 8))
+        if ((int)end == *(int*)((nint)p + 8))
         {
             bke(p, 1u);
         }
@@ -514,8 +512,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void bhr(std.dl* p)
     {
-        std._Container_base0* p2 = (std._Container_base0*)p;
-        cvb(p2);
+        cvb((std._Container_base0*)p);
         bkd(p, (COperation.SConfigTextEntry*)(*(int*)p), (COperation.SConfigTextEntry*)(*(int*)((nint)p + 4)));
         *(int*)((nint)p + 4) = *(int*)p;
     }
@@ -527,17 +524,17 @@ internal unsafe partial class Module1
 
     internal static void bht(std.dg* p, CDecorationManager** _Val)
     {
-        uint num = (uint)(*(int*)((nint)p + 4));
-        if ((uint)(int)_Val < num && (uint)(*(int*)p) <= (uint)(int)_Val)
+        uint end = (uint)(*(int*)((nint)p + 4));
+        if ((uint)(int)_Val < end && (uint)(*(int*)p) <= (uint)(int)_Val)
         {
             // Entries here are 4-byte pointers, so the index is the byte distance shifted right by
             // two. An offset of 12 bytes gives index 3.
-            nint num2 = ((nint)_Val - *(int*)p) >> 2;
-            if ((int)num == *(int*)((nint)p + 8))
+            nint index = ((nint)_Val - *(int*)p) >> 2;
+            if ((int)end == *(int*)((nint)p + 8))
             {
                 bkg(p, 1u);
             }
-            CDecorationManager** ptr = (CDecorationManager**)(num2 * 4 + *(int*)p);
+            CDecorationManager** ptr = (CDecorationManager**)(index * 4 + *(int*)p);
             CDecorationManager** ptr2;
             CDecorationManager** intPtr = (ptr2 = (CDecorationManager**)(*(int*)((nint)p + 4)));
             try
@@ -556,7 +553,7 @@ internal unsafe partial class Module1
             *(int*)((nint)p + 4) += 4;
             return;
         }
-        if ((int)num == *(int*)((nint)p + 8))
+        if ((int)end == *(int*)((nint)p + 8))
         {
             bkg(p, 1u);
         }
@@ -596,16 +593,16 @@ internal unsafe partial class Module1
 
     internal static void bhz(std.ev* p, int* _Val)
     {
-        uint num = (uint)(*(int*)((nint)p + 4));
-        if ((uint)(int)_Val < num && (uint)(*(int*)p) <= (uint)(int)_Val)
+        uint end = (uint)(*(int*)((nint)p + 4));
+        if ((uint)(int)_Val < end && (uint)(*(int*)p) <= (uint)(int)_Val)
         {
             // Same self-append rule, for 4-byte ints.
-            nint num2 = ((nint)_Val - *(int*)p) >> 2;
-            if ((int)num == *(int*)((nint)p + 8))
+            nint index = ((nint)_Val - *(int*)p) >> 2;
+            if ((int)end == *(int*)((nint)p + 8))
             {
                 bkr(p, 1u);
             }
-            int* ptr = (int*)(num2 * 4 + *(int*)p);
+            int* ptr = (int*)(index * 4 + *(int*)p);
             int* ptr2;
             int* intPtr = (ptr2 = (int*)(*(int*)((nint)p + 4)));
             try
@@ -624,7 +621,7 @@ internal unsafe partial class Module1
             *(int*)((nint)p + 4) += 4;
             return;
         }
-        if ((int)num == *(int*)((nint)p + 8))
+        if ((int)end == *(int*)((nint)p + 8))
         {
             bkr(p, 1u);
         }
@@ -720,8 +717,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void bjk(std.dr* p, _iobuf* _File, std.dr._Initfl _Which)
     {
-        int num = ((_Which == std.dr._Initfl._Openfl) ? 1 : 0);
-        *(bool*)((nint)p + 76) = (byte)num != 0;
+        *(bool*)((nint)p + 76) = _Which == std.dr._Initfl._Openfl;
         *(bool*)((nint)p + 70) = false;
         cls((std.ds*)p);
         *(int*)((nint)p + 80) = (int)_File;
@@ -750,8 +746,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             blo(p, (CStr*)(*(int*)p), (CStr*)(*(int*)((nint)p + 4)));
             delete((void*)(*(int*)p));
             *(int*)p = 0;
@@ -764,8 +759,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             bls(p, (CParameter*)(*(int*)p), (CParameter*)(*(int*)((nint)p + 4)));
             delete((void*)(*(int*)p));
             *(int*)p = 0;
@@ -777,7 +771,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool bjq(std.bl* p, std.bl* _Right)
     {
-        return (*(int*)p == *(int*)_Right) ? true : false;
+        return *(int*)p == *(int*)_Right;
     }
 
     /// <summary>
@@ -799,8 +793,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             blt(p, (SParameterGroup*)(*(int*)p), (SParameterGroup*)(*(int*)((nint)p + 4)));
             delete((void*)(*(int*)p));
             *(int*)p = 0;
@@ -813,8 +806,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             blu(p, (CParameterOutput*)(*(int*)p), (CParameterOutput*)(*(int*)((nint)p + 4)));
             delete((void*)(*(int*)p));
             *(int*)p = 0;
@@ -838,8 +830,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             blv(p, (SParameterOutputGroup*)(*(int*)p), (SParameterOutputGroup*)(*(int*)((nint)p + 4)));
             delete((void*)(*(int*)p));
             *(int*)p = 0;
@@ -872,7 +863,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void bjy(std.gk* p)
     {
-        if ((uint)(*(int*)((nint)p + 4)) != 0)
+        if (*(int*)((nint)p + 4) != 0)
         {
             bbx((uint)(*(int*)((nint)p + 4)));
         }
@@ -900,8 +891,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             bkd(p, (COperation.SConfigTextEntry*)(*(int*)p), (COperation.SConfigTextEntry*)(*(int*)((nint)p + 4)));
             delete((void*)(*(int*)p));
             *(int*)p = 0;
@@ -917,8 +907,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             delete((void*)(*(int*)p));
             *(int*)p = 0;
             *(int*)((nint)p + 4) = 0;
@@ -936,8 +925,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             blz(p, (SImageInfo*)(*(int*)p), (SImageInfo*)(*(int*)((nint)p + 4)));
             delete((void*)(*(int*)p));
             *(int*)p = 0;
@@ -967,8 +955,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             bmc(p, (SClassificationGroup*)(*(int*)p), (SClassificationGroup*)(*(int*)((nint)p + 4)));
             delete((void*)(*(int*)p));
             *(int*)p = 0;
@@ -1001,8 +988,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             delete((void*)(*(int*)p));
             *(int*)p = 0;
             *(int*)((nint)p + 4) = 0;
@@ -1014,8 +1000,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             delete((void*)(*(int*)p));
             *(int*)p = 0;
             *(int*)((nint)p + 4) = 0;
@@ -1039,15 +1024,14 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool bla(std.br* p, std.br* _Right)
     {
-        return (*(int*)p == *(int*)_Right) ? true : false;
+        return *(int*)p == *(int*)_Right;
     }
 
     internal static void blc(std.fd* p)
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             delete((void*)(*(int*)p));
             *(int*)p = 0;
             *(int*)((nint)p + 4) = 0;
@@ -1059,8 +1043,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             delete((void*)(*(int*)p));
             *(int*)p = 0;
             *(int*)((nint)p + 4) = 0;
@@ -1071,7 +1054,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool blf(std.bu* p, std.bu* _Right)
     {
-        return (*(int*)p == *(int*)_Right) ? true : false;
+        return *(int*)p == *(int*)_Right;
     }
 
     internal static std.hj* blh(std.hi* p, std.hj* s)
@@ -1083,13 +1066,13 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool bli(std.bo* p, std.bo* _Right)
     {
-        return (*(int*)p == *(int*)_Right) ? true : false;
+        return *(int*)p == *(int*)_Right;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool blj(std.bs* p, std.bs* _Right)
     {
-        return (*(int*)p == *(int*)_Right) ? true : false;
+        return *(int*)p == *(int*)_Right;
     }
 
     internal static void bll(std.hq* p)
@@ -1189,8 +1172,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)p != 0)
         {
-            std._Container_base0* p2 = (std._Container_base0*)p;
-            cvb(p2);
+            cvb((std._Container_base0*)p);
             delete((void*)(*(int*)p));
             *(int*)p = 0;
             *(int*)((nint)p + 4) = 0;
