@@ -238,10 +238,10 @@ internal partial class Module1
 			std.cz* ptr = (std.cz*)((byte*)_First + 4);
 			do
 			{
-				uint num = (uint)*(int*)ptr;
-				if (num != 0U)
+				uint handle = (uint)*(int*)ptr;
+				if (handle != 0U)
 				{
-					bbx(num);
+					bbx(handle);
 				}
 				ptr = (std.cz*)((byte*)ptr + 8);
 			} while ((byte*)ptr - 4 != (byte*)_Last);
@@ -295,13 +295,12 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void boy(std.dq* p, uint _Newcap)
 	{
-		uint num = (uint)*(int*)((byte*)p + 16);
-		if (num <= _Newcap && *(int*)((byte*)p + 20) != (int)_Newcap)
+		uint length = (uint)*(int*)((byte*)p + 16);
+		if (length <= _Newcap && *(int*)((byte*)p + 20) != (int)_Newcap)
 		{
-			uint num2 = num;
 			if (bvb(p, _Newcap, true))
 			{
-				*(int*)((byte*)p + 16) = (int)num2;
+				*(int*)((byte*)p + 16) = (int)length;
 				char* ptr;
 				// Capacity of 8 or more means the characters live on the heap through the first
 				// word; below 8 they sit inline in the object.
@@ -313,7 +312,7 @@ internal partial class Module1
 				{
 					ptr = (char*)p;
 				}
-				*(short*)((byte*)ptr + num2 * 2U) = 0;
+				*(short*)((byte*)ptr + length * 2U) = 0;
 			}
 		}
 	}
@@ -413,32 +412,32 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void btd(COperation.SConfigTextEntry* _First, COperation.SConfigTextEntry* _Mid, COperation.SConfigTextEntry* _Last, int* distanceTag, COperation.SConfigTextEntry* valueTag)
 	{
-		int num = (int)(((byte*)_Mid - (byte*)_First) / 68);
-		int num2 = (int)(((byte*)_Last - (byte*)_First) / 68);
-		int num3 = num2;
-		int num4 = num;
-		if (num != 0)
+		int shift = (int)(((byte*)_Mid - (byte*)_First) / 68);
+		int count = (int)(((byte*)_Last - (byte*)_First) / 68);
+		int gcd = count;
+		int divisor = shift;
+		if (shift != 0)
 		{
-			int num6;
+			int remainder;
 			do
 			{
-				num6 = num3 % num4;
-				num3 = num4;
-				num4 = num6;
-			} while (num6 != 0);
+				remainder = gcd % divisor;
+				gcd = divisor;
+				divisor = remainder;
+			} while (remainder != 0);
 		}
 		// When the gcd equals the total, the prefix is empty or the whole range and nothing moves.
-		if (num3 < num2 && 0 < num3)
+		if (gcd < count && 0 < gcd)
 		{
-			uint num7 = (uint)(num * 68);
-			COperation.SConfigTextEntry* ptr = (COperation.SConfigTextEntry*)((byte*)_First + num3 * 68);
+			uint shiftBytes = (uint)(shift * 68);
+			COperation.SConfigTextEntry* ptr = (COperation.SConfigTextEntry*)((byte*)_First + gcd * 68);
 			do
 			{
 				COperation.SConfigTextEntry* left = ptr;
 				COperation.SConfigTextEntry* right;
-				if ((byte*)ptr + num7 != (byte*)_Last)
+				if ((byte*)ptr + shiftBytes != (byte*)_Last)
 				{
-					right = (COperation.SConfigTextEntry*)((byte*)ptr + num7);
+					right = (COperation.SConfigTextEntry*)((byte*)ptr + shiftBytes);
 				}
 				else
 				{
@@ -449,23 +448,23 @@ internal partial class Module1
 				{
 					bte(left, ptr2);
 					left = ptr2;
-					int num8 = (int)(((byte*)_Last - (byte*)ptr2) / 68);
+					int remaining = (int)(((byte*)_Last - (byte*)ptr2) / 68);
 					COperation.SConfigTextEntry* right2;
-					// The next slot is num entries ahead, wrapping to the front when fewer than
-					// num entries remain before _Last.
-					if (num < num8)
+					// The next slot is shift entries ahead, wrapping to the front when fewer than
+					// shift entries remain before _Last.
+					if (shift < remaining)
 					{
-						right2 = (COperation.SConfigTextEntry*)((byte*)ptr2 + num7);
+						right2 = (COperation.SConfigTextEntry*)((byte*)ptr2 + shiftBytes);
 					}
 					else
 					{
-						right2 = (COperation.SConfigTextEntry*)((byte*)_First + (num - num8) * 68);
+						right2 = (COperation.SConfigTextEntry*)((byte*)_First + (shift - remaining) * 68);
 					}
 					ptr2 = right2;
 				} while (ptr2 != ptr);
-				num3 = num3 - 1;
+				gcd = gcd - 1;
 				ptr = (COperation.SConfigTextEntry*)((byte*)ptr - 68);
-			} while (num3 > 0);
+			} while (gcd > 0);
 		}
 	}
 
@@ -556,50 +555,50 @@ internal partial class Module1
 		{
 			AfxThrowInvalidArgException();
 		}
-		uint num = (uint)nCount;
+		uint remaining = (uint)nCount;
 		if ((*(int*)((byte*)ar + 24) & 1) == 0)
 		{
 			CBCGPGridRow** ptr = pElements;
-			while (num > 0U)
+			while (remaining > 0U)
 			{
-				uint num2;
-				if (536870911U <= num)
+				uint chunk;
+				if (536870911U <= remaining)
 				{
-					num2 = 536870911U;
+					chunk = 536870911U;
 				}
 				else
 				{
-					num2 = num;
+					chunk = remaining;
 				}
-				cpf(ar, (void*)ptr, num2 << 2);
-				num -= num2;
-				ptr = (CBCGPGridRow**)((byte*)ptr + (num2 << 2));
+				cpf(ar, (void*)ptr, chunk << 2);
+				remaining -= chunk;
+				ptr = (CBCGPGridRow**)((byte*)ptr + (chunk << 2));
 			}
 		}
 		else
 		{
 			CBCGPGridRow** ptr2 = pElements;
-			while (num > 0U)
+			while (remaining > 0U)
 			{
-				uint num3;
-				if (536870911U <= num)
+				uint chunk;
+				if (536870911U <= remaining)
 				{
-					num3 = 536870911U;
+					chunk = 536870911U;
 				}
 				else
 				{
-					num3 = num;
+					chunk = remaining;
 				}
-				uint num4 = num3 << 2;
+				uint byteCount = chunk << 2;
 				// A short read means the archive ended early; an archive exception is raised
 				// instead of leaving rows only partly filled.
-				if (cpg(ar, (void*)ptr2, num4) != num4)
+				if (cpg(ar, (void*)ptr2, byteCount) != byteCount)
 				{
 					AfxThrowArchiveException(3, 0);
 					break;
 				}
-				num -= num3;
-				ptr2 = (CBCGPGridRow**)((byte*)ptr2 + num4);
+				remaining -= chunk;
+				ptr2 = (CBCGPGridRow**)((byte*)ptr2 + byteCount);
 			}
 		}
 	}
@@ -648,13 +647,12 @@ internal partial class Module1
 			*(short*)p = 11;
 			// VT_BOOL stores VARIANT_TRUE as -1 and VARIANT_FALSE as 0, so any nonzero lSrc
 			// becomes -1.
-			int num = -1;
+			int variantBool = -1;
 			if (lSrc == 0)
 			{
-				num = ~num;
+				variantBool = ~variantBool;
 			}
-			short num2 = (short)num;
-			*(short*)((byte*)p + 8) = num2;
+			*(short*)((byte*)p + 8) = (short)variantBool;
 		}
 		else
 		{
@@ -700,15 +698,15 @@ internal partial class Module1
 	{
 		// A variant already holding VT_R8 (5) or VT_DATE (7) keeps its type and gets only the new
 		// double. Any other type is cleared first so that owned resources are freed.
-		ushort num = *(ushort*)p;
-		if (num != 5)
+		ushort vt = *(ushort*)p;
+		if (vt != 5)
 		{
-			if (num != 7)
+			if (vt != 7)
 			{
-				int num2 = VariantClear((tagVARIANT*)p);
-				if (0 > num2)
+				int hr = VariantClear((tagVARIANT*)p);
+				if (0 > hr)
 				{
-					_com_issue_error(num2);
+					_com_issue_error(hr);
 				}
 				*(short*)p = 5;
 			}
@@ -719,10 +717,10 @@ internal partial class Module1
 
 	internal static unsafe _variant_t* bup(_variant_t* p, char* pSrc)
 	{
-		int num = VariantClear((tagVARIANT*)p);
-		if (0 > num)
+		int hr = VariantClear((tagVARIANT*)p);
+		if (0 > hr)
 		{
-			_com_issue_error(num);
+			_com_issue_error(hr);
 		}
 		*(short*)p = 8;
 		// A null source leaves a null BSTR; a failed allocation of a non-null source raises
@@ -745,16 +743,16 @@ internal partial class Module1
 
 	internal static unsafe void buq(_bstr_t.Data_t* p)
 	{
-		uint num = (uint)*(int*)p;
-		if (num != 0U)
+		uint bstr = (uint)*(int*)p;
+		if (bstr != 0U)
 		{
-			SysFreeString(num);
+			SysFreeString(bstr);
 			*(int*)p = 0;
 		}
-		uint num2 = (uint)*(int*)((byte*)p + 4);
-		if (num2 != 0U)
+		uint narrow = (uint)*(int*)((byte*)p + 4);
+		if (narrow != 0U)
 		{
-			cvl(num2);
+			cvl(narrow);
 			*(int*)((byte*)p + 4) = 0;
 		}
 	}
@@ -765,31 +763,31 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe uint bur(_bstr_t.Data_t* p)
 	{
-		uint num = (uint)InterlockedDecrement((int*)((byte*)p + 8));
-		if (num == 0U && p != null)
+		uint count = (uint)InterlockedDecrement((int*)((byte*)p + 8));
+		if (count == 0U && p != null)
 		{
 			buq(p);
 			delete((void*)p);
 		}
-		return num;
+		return count;
 	}
 
 	internal static unsafe void bus(_bstr_t* p)
 	{
-		_bstr_t.Data_t* num = *(_bstr_t.Data_t**)p;
-		if (num != null)
+		_bstr_t.Data_t* data = *(_bstr_t.Data_t**)p;
+		if (data != null)
 		{
-			bur(num);
+			bur(data);
 			*(int*)p = 0;
 		}
 	}
 
 	internal static unsafe void but(_bstr_t* p)
 	{
-		_bstr_t.Data_t* num = *(_bstr_t.Data_t**)p;
-		if (num != null)
+		_bstr_t.Data_t* data = *(_bstr_t.Data_t**)p;
+		if (data != null)
 		{
-			bur(num);
+			bur(data);
 			*(int*)p = 0;
 		}
 	}
@@ -845,33 +843,32 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe _variant_t* bup(_variant_t* p, int lSrc)
 	{
-		ushort num = *(ushort*)p;
-		if (num == 3)
+		ushort vt = *(ushort*)p;
+		if (vt == 3)
 		{
 			*(int*)((byte*)p + 8) = lSrc;
 		}
-		else if (num == 10)
+		else if (vt == 10)
 		{
 			*(int*)((byte*)p + 8) = lSrc;
 		}
 		else
 		{
-			if (num == 11)
+			if (vt == 11)
 			{
-				int num2 = -1;
+				int variantBool = -1;
 				if (lSrc == 0)
 				{
-					num2 = ~num2;
+					variantBool = ~variantBool;
 				}
-				short num3 = (short)num2;
-				*(short*)((byte*)p + 8) = num3;
+				*(short*)((byte*)p + 8) = (short)variantBool;
 			}
 			else
 			{
-				int num4 = VariantClear((tagVARIANT*)p);
-				if (0 > num4)
+				int hr = VariantClear((tagVARIANT*)p);
+				if (0 > hr)
 				{
-					_com_issue_error(num4);
+					_com_issue_error(hr);
 				}
 				*(short*)p = 3;
 				*(int*)((byte*)p + 8) = lSrc;
@@ -891,10 +888,10 @@ internal partial class Module1
 		// VariantInit must come first so that VariantCopy does not try to clear whatever bytes p
 		// held.
 		VariantInit((tagVARIANT*)p);
-		int num = VariantCopy((tagVARIANT*)p, (tagVARIANT*)varSrc);
-		if (0 > num)
+		int hr = VariantCopy((tagVARIANT*)p, (tagVARIANT*)varSrc);
+		if (0 > hr)
 		{
-			_com_issue_error(num);
+			_com_issue_error(hr);
 		}
 		return p;
 	}
@@ -1156,7 +1153,7 @@ internal partial class Module1
 		RoughnessPane pane = bzl(*(int*)((byte*)p + 916) + 4) as RoughnessPane;
 		if (null != pane)
 		{
-			pane.SetInputData(new string(cvn((ATL.ny*)text)), (double)xRange, new string(cvn((ATL.ny*)xUnit)), RoughnessPane.DataCtx.EDataType.EProfileData);
+			pane.SetInputData(new string(cvn((ATL.ny*)text)), xRange, new string(cvn((ATL.ny*)xUnit)), RoughnessPane.DataCtx.EDataType.EProfileData);
 		}
 	}
 
@@ -1184,7 +1181,7 @@ internal partial class Module1
 		RoughnessPane pane = bzl(*(int*)((byte*)p + 916) + 4) as RoughnessPane;
 		if (null != pane)
 		{
-			// Clears the view's input by sending empty text with the None data type.
+			// Clears the view's input by sending empty text with the ENoData data type.
 			pane.SetInputData("", 0.0, "", RoughnessPane.DataCtx.EDataType.ENoData);
 		}
 	}
